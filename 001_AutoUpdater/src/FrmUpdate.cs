@@ -849,7 +849,11 @@ namespace AutoUpdater
                     xmlfiles = new XmlFiles(localXmlFile);
                     if(Tools.IsNullOrEmpty(xmlfiles.SelectSingleNode("/AutoUpdater/Updater/Url").InnerText, true))
                     {
-                        serverXmlDir = "";
+                        //未配置升级服务器地址，弹出配置窗口
+                        if (!InitXml())
+                        {
+                            return;
+                        }
                     }
                     else
                     {
@@ -1094,6 +1098,7 @@ namespace AutoUpdater
             this.lvUpdateList.TabIndex = 12;
             this.lvUpdateList.UseCompatibleStateImageBehavior = false;
             this.lvUpdateList.View = System.Windows.Forms.View.Details;
+            this.lvUpdateList.ColumnClick += new System.Windows.Forms.ColumnClickEventHandler(this.lvUpdateList_ColumnClick);
             // 
             // chFileName
             // 
