@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Windows.Forms;
 
 namespace AutoUpdater
 {
@@ -18,7 +17,7 @@ namespace AutoUpdater
         {
             lock (locker)
             {
-                File.AppendAllText(Application.StartupPath + "\\AutoUpdater.log", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "\t" + type.ToString() + "\t" + message + Environment.NewLine);
+                File.AppendAllText(AppDomain.CurrentDomain.BaseDirectory + "AutoUpdater.log", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "\t" + type.ToString() + "\t" + message + Environment.NewLine);
             }
         }
     }

@@ -190,7 +190,7 @@ namespace AutoUpdater
                 {
                     if (!IsNullOrEmpty(node.InnerText, true))
                     {
-                        runfilelist.Add(HandleStr(Application.StartupPath) + "\\" + node.InnerText.Trim());
+                        runfilelist.Add(Path.Combine(Application.StartupPath, node.InnerText.Trim()));
                     }
                 }
                 endfilelist = new List<string>();

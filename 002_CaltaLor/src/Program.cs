@@ -156,7 +156,7 @@ namespace CaltaLor
             {
                 // The updater starts only if its file sits next to the app and it is not already
                 // running; a failed start is logged and startup continues.
-                string autoupdateFile = Application.StartupPath + "\\AutoUpdater.exe";
+                string autoupdateFile = Path.Combine(Application.StartupPath, "AutoUpdater.exe");
                 if (System.IO.File.Exists(autoupdateFile))
                 {
                     if(!SystemUtil.IsProcessStarted(autoupdateFile))

@@ -1,0 +1,12 @@
+namespace CaltaLor.Enum
+{
+    /// <summary>
+    /// 日志类型
+    /// </summary>
+    public enum LogType
+    {
+        Unknown,
+        Information,
+        Error
+    }
+}
