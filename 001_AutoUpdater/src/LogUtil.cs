@@ -17,7 +17,7 @@ namespace AutoUpdater
         {
             lock (locker)
             {
-                File.AppendAllText(AppDomain.CurrentDomain.BaseDirectory + "AutoUpdater.log", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "\t" + type.ToString() + "\t" + message + Environment.NewLine);
+                File.AppendAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "AutoUpdater.log"), DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "\t" + type.ToString() + "\t" + message + Environment.NewLine);
             }
         }
     }

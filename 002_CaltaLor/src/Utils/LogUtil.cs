@@ -24,7 +24,7 @@ namespace CaltaLor.Utils
         {
             lock (locker)
             {
-                File.AppendAllText(AppDomain.CurrentDomain.BaseDirectory + "Log.txt", logInfo.ToString());
+                File.AppendAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Log.txt"), logInfo.ToString());
             }
         }
     }
