@@ -77,9 +77,10 @@ namespace Tests
         }
 
         [Fact]
-        public void Window_ShowsForwardedAddressAndTakesClearRequests()
+        public void Window_ShowsForwardedAddressComesToFrontAndTakesClearRequests()
         {
             WriteConfig("");
+            CaltaLor.Program.ProgramStarted = new EventWaitHandle(false, EventResetMode.AutoReset);
             using (CaltaLor.CaltaLor form = new CaltaLor.CaltaLor())
             {
                 ApiUtil.COPYDATASTRUCT cds;
@@ -91,6 +92,15 @@ namespace Tests
                 MethodInfo wndProc = form.GetType().GetMethod("WndProc", BindingFlags.NonPublic | BindingFlags.Instance);
                 wndProc.Invoke(form, new object[] { System.Windows.Forms.Message.Create(form.Handle, 74, IntPtr.Zero, data) });
                 Assert.Equal("http://127.0.0.1:1/forwarded", form.Controls["browser"].Text);
+
+                form.WindowState = FormWindowState.Minimized;
+                CaltaLor.Program.ProgramStarted.Set();
+                for (int i = 0; i < 50 && form.WindowState == FormWindowState.Minimized; i++)
+                {
+                    Thread.Sleep(100);
+                    Application.DoEvents();
+                }
+                Assert.Equal(FormWindowState.Normal, form.WindowState);
 
                 ((ToolStripMenuItem)form.MainMenuStrip.Items[0]).DropDownItems[1].PerformClick();
                 Assert.True(SystemContext.ClearCookie);

@@ -1,6 +1,7 @@
 using CaltaLor.Global;
 using CaltaLor.Utils;
 using System;
+using System.Threading;
 using System.Windows.Forms;
 using Xilium.CefGlue.WindowsForms;
 
@@ -24,6 +25,20 @@ namespace CaltaLor
         {
             InitializeComponent();
             browser.StartUrl = string.IsNullOrEmpty(SystemParam.LogonUrlTemp) ? SystemParam.LogonUrl : SystemParam.LogonUrlTemp;
+            //再次启动的实例会置位ProgramStarted，此时把窗口显示到最前
+            ThreadPool.RegisterWaitForSingleObject(Program.ProgramStarted, (state, timedOut) => this.BeginInvoke(new MethodInvoker(ShowToFront)), null, -1, false);
+        }
+
+        /// <summary>
+        /// 把窗口显示到最前
+        /// </summary>
+        private void ShowToFront()
+        {
+            if (this.WindowState == FormWindowState.Minimized)
+            {
+                this.WindowState = FormWindowState.Normal;
+            }
+            this.Activate();
         }
 
         /// <summary>
@@ -37,11 +52,7 @@ namespace CaltaLor
                 if (cds.dwData.ToInt32() == 100)
                 {
                     browser.Browser.GetMainFrame().LoadUrl(cds.lpData);
-                    if (this.WindowState == FormWindowState.Minimized)
-                    {
-                        this.WindowState = FormWindowState.Normal;
-                    }
-                    this.Activate();
+                    ShowToFront();
                 }
             }
             base.WndProc(ref m);
