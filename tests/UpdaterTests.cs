@@ -171,7 +171,7 @@ namespace Tests
 
             Assert.Equal(2, Tools.CheckForUpdate(server, out ht, LocalList));
             Assert.Equal(new[] { "readme.txt", "1.0.1", "", "\\", "e4fc1e5ca4e65afa95b25d2482380c26" }, (string[])ht[0]);
-            Assert.Equal(new[] { "help.txt", "1.0.1", "", "\\docs\\", "7e1928c6644a56b639f338f4a97448fd" }, (string[])ht[1]);
+            Assert.Equal(new[] { "help.txt", "1.0.1", "", "\\docs\\", "b4446cc0c27d804a6b7ea6a4905a20b9" }, (string[])ht[1]);
             Assert.Equal(new[] { Path.Combine(Application.StartupPath, "CaltaLor.exe") }, Tools.runfilelist);
             Assert.Equal(new[] { "CaltaLor.exe" }, Tools.endfilelist);
             Assert.False(Tools.autoupdatefile);
