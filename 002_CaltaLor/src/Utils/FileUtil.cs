@@ -41,7 +41,12 @@ namespace CaltaLor.Utils
         {
             foreach (string name in CookieFiles)
             {
-                File.Delete(Path.Combine(SystemParam.CachePath, name));
+                //缓存目录不存在时.NET Framework的File.Delete会抛出DirectoryNotFoundException
+                string file = Path.Combine(SystemParam.CachePath, name);
+                if (File.Exists(file))
+                {
+                    File.Delete(file);
+                }
             }
         }
     }
