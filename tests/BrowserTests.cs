@@ -77,6 +77,16 @@ namespace Tests
         }
 
         [Fact]
+        public void SecondCopy_WithShortAddress_SignalsTheFirstAndExits()
+        {
+            using (EventWaitHandle first = new EventWaitHandle(false, EventResetMode.AutoReset, "CaltaLorStartEvent"))
+            {
+                typeof(CaltaLor.CaltaLor).Assembly.EntryPoint.Invoke(null, new object[] { new[] { "a.html" } });
+                Assert.True(first.WaitOne(0));
+            }
+        }
+
+        [Fact]
         public void Window_ShowsForwardedAddressComesToFrontAndTakesClearRequests()
         {
             WriteConfig("");
@@ -160,6 +170,7 @@ namespace Tests
             Assert.Equal("http://h/a?x=1&p=9", ServiceUtil.AppendParamAtUrl("http://h/a?x=1&p=2", "p", "9"));
             Assert.Equal("http://h/a?x=1&p=9", ServiceUtil.AppendParamAtUrl("http://h/a?P=2&x=1", "p", "9"));
             Assert.Equal("http://h/a?p=9", ServiceUtil.AppendParamAtUrl("http://h/a", "p", "9"));
+            Assert.Equal("http://h/a?xp=1&p=9", ServiceUtil.AppendParamAtUrl("http://h/a?xp=1&p=2", "p", "9"));
         }
 
         [Fact]

@@ -26,6 +26,7 @@ namespace Tests
             {
                 Directory.Delete(dir, true);
             }
+            File.Delete(Path.Combine(AppDir, "docs"));
             File.Delete(Path.Combine(AppDir, "readme.txt"));
             File.Delete(Path.Combine(AppDir, "AutoUpdater.log"));
         }
@@ -35,9 +36,14 @@ namespace Tests
         /// </summary>
         internal static TestServer StandInServer(Func<string, byte[], byte[]> change = null)
         {
-            return TestServer.Files(StandIn, (path, data) => path == "/UpdateList.xml"
-                ? Encoding.UTF8.GetBytes(Encoding.UTF8.GetString(data).Replace("<RunFile>CaltaLor.exe", "<RunFile>Missing.exe"))
-                : (change == null ? data : change(path, data)));
+            return TestServer.Files(StandIn, (path, data) =>
+            {
+                if (path == "/UpdateList.xml")
+                {
+                    data = Encoding.UTF8.GetBytes(Encoding.UTF8.GetString(data).Replace("<RunFile>CaltaLor.exe", "<RunFile>Missing.exe"));
+                }
+                return change == null ? data : change(path, data);
+            });
         }
 
         internal static void WriteLocalList(string url, string files)
@@ -83,10 +89,13 @@ namespace Tests
             }
         }
 
-        [Fact]
-        public void Update_BadChecksum_StopsWithoutInstalling()
+        [Theory]
+        [InlineData("false")]
+        [InlineData("true")]
+        public void Update_BadChecksum_StopsWithoutInstalling(string autoUpdate)
         {
-            using (TestServer server = StandInServer((path, data) => path == "/docs/help.txt" ? Encoding.UTF8.GetBytes("damaged") : data))
+            using (TestServer server = StandInServer((path, data) => path == "/docs/help.txt" ? Encoding.UTF8.GetBytes("damaged")
+                : path == "/UpdateList.xml" ? Encoding.UTF8.GetBytes(Encoding.UTF8.GetString(data).Replace("<AutoUpdate>false", "<AutoUpdate>" + autoUpdate)) : data))
             {
                 WriteLocalList(server.Url, OldFiles);
 
@@ -95,6 +104,25 @@ namespace Tests
                 Assert.DoesNotContain("WINDOW", output);
                 Assert.Contains("文件校验失败，终止下载", File.ReadAllText(Path.Combine(AppDir, "AutoUpdater.log")));
                 Assert.False(File.Exists(Path.Combine(AppDir, "docs", "help.txt")));
+                Assert.False(File.Exists(Path.Combine(AppDir, "readme.txt")));
+                Assert.Equal("1.0.0", LocalAttribute("help.txt", "Version"));
+            }
+        }
+
+        [Fact]
+        public void Update_FileFailsToCopy_SaysSoAndKeepsOldVersions()
+        {
+            using (TestServer server = StandInServer())
+            {
+                WriteLocalList(server.Url, OldFiles);
+                File.WriteAllText(Path.Combine(AppDir, "docs"), "not a folder");
+
+                string output = UiDriver.Run("AutoUpdater.exe", ":Yes;FrmUpdate:btnFinish;:OK;:OK;FrmUpdate:btnCancel");
+
+                Assert.Contains("复制文件过程中发生错误", output);
+                Assert.Contains("文件夹失败！", output);
+                Assert.DoesNotContain("更新完毕！", output);
+                Assert.Equal("1.0.0", LocalAttribute("readme.txt", "Version"));
                 Assert.Equal("1.0.0", LocalAttribute("help.txt", "Version"));
             }
         }

@@ -84,6 +84,7 @@ namespace AutoUpdater
                     {
                         AutoUpdater.LogUtil.Write("将临时目录" + tempdir + "中的更新文件，复制到" + localXmlDir + "文件夹失败！", AutoUpdater.LogType.Error);
                         MessageBox.Show("将临时目录" + tempdir + "中的更新文件，复制到" + localXmlDir + "文件夹失败！", "系统提示！", MessageBoxButtons.OK, MessageBoxIcon.Stop, MessageBoxDefaultButton.Button1, MessageBoxOptions.DefaultDesktopOnly);
+                        return;
                     }
 
                     //重新生成本地文件
@@ -418,7 +419,7 @@ namespace AutoUpdater
                                 httpReq.AddRange((int)fileSize);
                                 httpRes = httpReq.GetResponse();
                             }
-                            pbDownFile.Value = (int)(fileSize * 100 / fileTotalSize);
+                            pbDownFile.Value = fileTotalSize > 0 ? (int)(fileSize * 100 / fileTotalSize) : 100;
                             pbDownFile.Maximum = 100;
 
                             resStream = httpRes.GetResponseStream();
@@ -592,11 +593,11 @@ namespace AutoUpdater
                     //显示导航按钮
                     this.InvalidateControl();
                     this.Cursor = System.Windows.Forms.Cursors.Default; //恢复鼠标
+                }
 
-                    if (Tools.autoupdatefile)
-                    {
-                        btnFinish_Click(null, null);
-                    }
+                if (Tools.autoupdatefile)
+                {
+                    btnFinish_Click(null, null);
                 }
             }
             return true;
@@ -614,6 +615,7 @@ namespace AutoUpdater
             string backupfile = null;
             string backuppath = System.Windows.Forms.Application.StartupPath + "\\BackupFiles";
             string filepath = null;
+            bool result = true;
 			try
 			{
 				sourcedir = Tools.HandleStr(sourcedir);
@@ -746,9 +748,10 @@ namespace AutoUpdater
                         lvUpdateList.Items[i].SubItems[2].Text = "更新失败";
                         AutoUpdater.LogUtil.Write("复制文件过程中发生错误：" + ex.Message.ToString(), AutoUpdater.LogType.Error);
                         MessageBox.Show("复制文件过程中发生错误：" + ex.Message.ToString(), "系统提示！", MessageBoxButtons.OK, MessageBoxIcon.Stop, MessageBoxDefaultButton.Button1, MessageBoxOptions.DefaultDesktopOnly);
+                        result = false;
                     }
 				}
-				return true;
+				return result;
 			}
 			finally
 			{

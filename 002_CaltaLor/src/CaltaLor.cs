@@ -26,7 +26,8 @@ namespace CaltaLor
             InitializeComponent();
             browser.StartUrl = string.IsNullOrEmpty(SystemParam.LogonUrlTemp) ? SystemParam.LogonUrl : SystemParam.LogonUrlTemp;
             //再次启动的实例会置位ProgramStarted，此时把窗口显示到最前
-            ThreadPool.RegisterWaitForSingleObject(Program.ProgramStarted, (state, timedOut) => this.BeginInvoke(new MethodInvoker(ShowToFront)), null, -1, false);
+            RegisteredWaitHandle started = ThreadPool.RegisterWaitForSingleObject(Program.ProgramStarted, (state, timedOut) => this.BeginInvoke(new MethodInvoker(ShowToFront)), null, -1, false);
+            this.FormClosed += (sender, e) => started.Unregister(null);
         }
 
         /// <summary>

@@ -74,7 +74,16 @@ namespace CaltaLor
                     #region  如果是web url方式启动，需传递并结束此次进程
                     if (args.Length != 0)
                     {
-                        string url = args[0].Substring(13);
+                        // The address is read as the first copy reads it below.
+                        string url = args[0];
+                        if (url.ToLower().StartsWith("caltalor://"))
+                        {
+                            url = WebUtil.GetQueryParam(args[0], "url", ";");
+                            if (string.IsNullOrEmpty(url))
+                            {
+                                url = args[0].Substring(13);
+                            }
+                        }
                         ApiUtil.COPYDATASTRUCT cds;
                         cds.dwData = new IntPtr(100);
                         cds.lpData = url;
@@ -217,7 +226,8 @@ namespace CaltaLor
             CefRuntime.Shutdown();
 
             // true.ToString() saves "True", which the lowercase check at startup matches; Restart
-            // relaunches the app so the clear runs on the next start.
+            // relaunches the app so the clear runs on the next start, after this copy has released
+            // the named event so that the new copy does not take itself for a second copy.
             if (SystemContext.ClearCache || SystemContext.ClearCookie)
             {
                 if (SystemContext.ClearCache)
@@ -228,6 +238,7 @@ namespace CaltaLor
                 {
                     ConfigUtil.SetAppConfig("ClearCookie", SystemContext.ClearCookie.ToString());
                 }
+                ProgramStarted.Close();
                 Application.Restart();
             }
 

@@ -124,7 +124,7 @@ namespace CaltaLor.Utils
 
                 // The match ignores case, so "Token=1" is removed when ParamName is "token".
                 // ParamValue is appended as given, without encoding.
-                Regex regexParam = new Regex(String.Format("{0}=[^&]*", ParamName), RegexOptions.IgnoreCase);
+                Regex regexParam = new Regex(String.Format("(?<=[?&]){0}=[^&]*", ParamName), RegexOptions.IgnoreCase);
                 // Removing a parameter leaves "&&" or "?&" behind. For example, "a?x=1&p=2" with
                 // p=9 becomes "a?x=1&" and then "a?x=1&&p=9", which collapses to "a?x=1&p=9".
                 Regex regex2 = new Regex(@"[&]{2,}", RegexOptions.IgnoreCase);
@@ -163,12 +163,11 @@ namespace CaltaLor.Utils
                 IDictionary<String, String> authInfoDic = ServiceUtil.GetAuthInfo();
                 if (headerInfos != null)
                 {
-                    // This adds the auth entries to the caller's own dictionary. If elsAccount or
-                    // accessToken is already present, Add throws, and the method logs the error
-                    // and returns null.
+                    // This sets the auth entries in the caller's own dictionary, replacing any
+                    // elsAccount or accessToken already there.
                     foreach (var key in authInfoDic.Keys)
                     {
-                        headerInfos.Add(key, authInfoDic[key]);
+                        headerInfos[key] = authInfoDic[key];
                     }
                 }
                 else headerInfos = authInfoDic;
@@ -190,7 +189,7 @@ namespace CaltaLor.Utils
                 {
                     foreach (var key in authInfoDic.Keys)
                     {
-                        headerInfos.Add(key, authInfoDic[key]);
+                        headerInfos[key] = authInfoDic[key];
                     }
                 }
                 else headerInfos = authInfoDic;
