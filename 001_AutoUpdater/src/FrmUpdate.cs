@@ -416,7 +416,7 @@ namespace AutoUpdater
                                 }
 
 
-                                httpReq.AddRange((int)fileSize);
+                                httpReq.AddRange(fileSize);
                                 httpRes = httpReq.GetResponse();
                             }
                             pbDownFile.Value = fileTotalSize > 0 ? (int)(fileSize * 100 / fileTotalSize) : 100;
@@ -434,7 +434,6 @@ namespace AutoUpdater
                                 continue;
                             }
 
-                            mbuff = null;
                             mbuff = new Byte[1024];
 
                             bytesRead = resStream.Read(mbuff, 0, mbuff.Length);
@@ -479,7 +478,7 @@ namespace AutoUpdater
 
                             AutoUpdater.LogUtil.Write("下载文件完毕", AutoUpdater.LogType.Information);
 
-                            if (FilePath.Trim().ToLower() != "\\UpdateList.xml".Trim().ToLower())
+                            if (FilePath.Trim().ToLower() != "\\updatelist.xml")
                             {
                                 md5 = Tools.GetFileMD5(LocalFile);
                                 if (Tools.IsNullOrEmpty(md5, true) || md5.Trim().ToLower() != lvUpdateList.Items[i].SubItems[4].Text.Trim().ToLower())
@@ -671,11 +670,11 @@ namespace AutoUpdater
 
                         if (sourcefilename.ToLower() == "patch.exe")
                         {
-                            Process compoop = new Process();
-                            compoop.StartInfo.FileName = filepath;
-                            compoop.StartInfo.Arguments = "/S /D=" + System.Windows.Forms.Application.StartupPath;
-                            compoop.Start();
-                            compoop.WaitForExit();                            
+                            Process patchProcess = new Process();
+                            patchProcess.StartInfo.FileName = filepath;
+                            patchProcess.StartInfo.Arguments = "/S /D=" + System.Windows.Forms.Application.StartupPath;
+                            patchProcess.Start();
+                            patchProcess.WaitForExit();                            
                         }
                         else
                         {
@@ -953,7 +952,6 @@ namespace AutoUpdater
 
                 for(i = 0; i < ht.Count; i++)
                 {
-                    updateList = null;
                     updateList = (string[])ht[i];
                     if(updateList != null)
                     {
