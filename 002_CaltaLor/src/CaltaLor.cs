@@ -13,8 +13,6 @@ namespace CaltaLor
     public class CaltaLor
         : System.Windows.Forms.Form
     {
-        private const int WM_COPYDATA = 74;
-
         private System.Windows.Forms.MenuStrip menuStrip;
         private System.Windows.Forms.ToolStripMenuItem menuTools;
         private System.Windows.Forms.ToolStripMenuItem menuClearCache;
@@ -47,7 +45,7 @@ namespace CaltaLor
         /// </summary>
         protected override void WndProc(ref System.Windows.Forms.Message m)
         {
-            if (m.Msg == WM_COPYDATA)
+            if (m.Msg == ApiUtil.WM_COPYDATA)
             {
                 ApiUtil.COPYDATASTRUCT cds = (ApiUtil.COPYDATASTRUCT)m.GetLParam(typeof(ApiUtil.COPYDATASTRUCT));
                 if (cds.dwData.ToInt32() == 100)

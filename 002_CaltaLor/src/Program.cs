@@ -61,11 +61,11 @@ namespace CaltaLor
         static void Main(string[] args)
         {
             #region 主进程
-            bool ret;
-            // ret is true only when this call created the named event, so false means another
-            // instance already holds it.
-            ProgramStarted = new EventWaitHandle(false, EventResetMode.AutoReset, "CaltaLorStartEvent", out ret);
-            if (!ret) //已存在程序
+            bool createdNew;
+            // createdNew is true only when this call created the named event, so false means
+            // another instance already holds it.
+            ProgramStarted = new EventWaitHandle(false, EventResetMode.AutoReset, "CaltaLorStartEvent", out createdNew);
+            if (!createdNew) //已存在程序
             {
                 // Arguments starting with "--" fall through, so such a process carries on to the
                 // engine calls below instead of exiting here.
@@ -99,7 +99,7 @@ namespace CaltaLor
                             if (arrayProcess[i].ProcessName == Process.GetCurrentProcess().ProcessName
                                 && arrayProcess[i].Id != Process.GetCurrentProcess().Id)
                             {
-                                ApiUtil.SendMessage(arrayProcess[i].MainWindowHandle, 74, 0, ref cds);
+                                ApiUtil.SendMessage(arrayProcess[i].MainWindowHandle, ApiUtil.WM_COPYDATA, 0, ref cds);
                             }
                         }
                     }

@@ -8,6 +8,8 @@ namespace CaltaLor.Utils
     /// </summary>
     public static class ApiUtil
     {
+        public const int WM_COPYDATA = 74;
+
         /// <summary>
         /// WM_COPYDATA消息携带的数据
         /// </summary>
