@@ -127,7 +127,7 @@ namespace CaltaLor.Utils
                 Regex regexParam = new Regex(String.Format("(?<=[?&]){0}=[^&]*", ParamName), RegexOptions.IgnoreCase);
                 // Removing a parameter leaves "&&" or "?&" behind. For example, "a?x=1&p=2" with
                 // p=9 becomes "a?x=1&" and then "a?x=1&&p=9", which collapses to "a?x=1&p=9".
-                Regex regex2 = new Regex(@"[&]{2,}", RegexOptions.IgnoreCase);
+                Regex regexAmpersand = new Regex(@"[&]{2,}", RegexOptions.IgnoreCase);
                 //将已存在的多个参数ParamName的置空
                 String oldUrl = regexParam.Replace(url, "");
 
@@ -141,7 +141,7 @@ namespace CaltaLor.Utils
                     oldUrl = oldUrl + String.Format("&{0}={1}", ParamName, ParamValue);
                 }
                 //将两个&变成一个&
-                oldUrl = regex2.Replace(oldUrl, "&");
+                oldUrl = regexAmpersand.Replace(oldUrl, "&");
                 //将?&变成？
                 oldUrl = oldUrl.Replace("?&", "?");
                 return oldUrl;

@@ -19,16 +19,16 @@ namespace CaltaLor.VO
         {
         }
 
-        public LogInfo(string t, LogType p)
-            : this(DateTime.Now, t, p)
+        public LogInfo(string text, LogType type)
+            : this(DateTime.Now, text, type)
         {
         }
 
-        public LogInfo(DateTime dt, string t, LogType p)
+        public LogInfo(DateTime datetime, string text, LogType type)
         {
-            datetime = dt;
-            type = p;
-            text = t;
+            this.datetime = datetime;
+            this.type = type;
+            this.text = text;
         }          
 
   

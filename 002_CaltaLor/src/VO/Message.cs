@@ -84,7 +84,7 @@ namespace CaltaLor.VO
             // The Name values must match the serialized keys exactly, case included; a property
             // can be renamed freely, but changing a Name breaks the mapping for that key.
             get { return sendCount; }
-          set { sendCount = value; }
+            set { sendCount = value; }
         }
 
         /// <summary>
